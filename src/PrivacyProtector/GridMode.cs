@@ -13,5 +13,9 @@ namespace Lantedor.Media.Processor.PrivacyProtector
         /// The grid has been squished to accomodate a perspective effect
         /// </summary>
         Perspective,
+        /// <summary>
+        /// The grid is not fixed: its cells are laid at random
+        /// </summary>
+        Random,
     }
 }

@@ -5,7 +5,6 @@ using Lantedor.Diagnostics.Logging;
 using Lantedor.Media.Processor.PrivacyProtector.Test;
 using Lantedor.Memory;
 using Lantedor.Utils;
-using Lantedor.VideoSurveillance.Interfaces.Rendering;
 using Lantedor.VideoSurveillance.Interfaces.MediaProcessor;
 
 namespace Lantedor.Media.Processor.PrivacyProtector
