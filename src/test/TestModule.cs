@@ -15,7 +15,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
         public Guid InputMediaType { get; } = StreamingType.Video;
         public Guid OutputMediaType { get; } = StreamingType.Video;
         public System.Globalization.CultureInfo CurrentCulture { get; } = new System.Globalization.CultureInfo("en-US");
-        public IReadOnlyList<VideoFrameFormat> SupportedInputFrameFormats { get; } = new List<VideoFrameFormat>() { VideoFrameFormat.BGR24};
+        public IReadOnlyList<VideoFrameFormat> SupportedInputFrameFormats { get; } = new List<VideoFrameFormat>() { VideoFrameFormat.Rgb24};
 
         public IReadOnlyDictionary<int, string> EventTypes { get; }
 

@@ -61,7 +61,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
                 videoFrame.FrameTime,
                 videoFrame.Height,
                 videoFrame.Width,
-                videoFrame.Width,
+                videoFrame.Width * 3,
                 bufferOut);
 
             frame.Dispose();
