@@ -299,7 +299,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
         /// <summary>
         /// Gets the list of possible <see cref="GridMode"/>.
         /// </summary>
-        public List<GridMode> GridModes { get; }
+        public List<GridMode> GridModes { get; } = Enum.GetValues(typeof(GridMode)).Cast<GridMode>().ToList();
 
         public List<AnalysisQuality> AnalysisQualities { get; } = Enum.GetValues(typeof(AnalysisQuality)).Cast<AnalysisQuality>().ToList();
 
