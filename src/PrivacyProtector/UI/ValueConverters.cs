@@ -40,7 +40,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector.UI
     {
         public override object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (values.All(v => (bool) v))
+            if (values.All(v => v is true))
             {
                 return Visibility.Visible;
             }
@@ -52,7 +52,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector.UI
     {
         public override object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (values.All(v => (bool)v))
+            if (values.All(v => v is true))
             {
                 return Visibility.Visible;
             }

@@ -336,6 +336,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
                 ClearValue(ScenePresetProperty);
                 ClearValue(IntensityLevelProperty);
                 ClearValue(ToleranceProperty);
+                ClearValue(PrivacyColorProperty);
                 ClearValue(HighlightIntensityProperty);
                 ClearValue(IndoorNumberIlluminationStatesProperty);
                 ClearValue(IndoorIlluminationChangeToleranceProperty);
