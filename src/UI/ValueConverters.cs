@@ -21,11 +21,11 @@ namespace Lantedor.Media.Processor.PrivacyProtector.UI
     }
     class SameEnumValueToVisibilityConverter : OneWayValueConverter
     {
-        private static readonly SameEnumValueToBooleanConverter s_visilibilibityConverter = new SameEnumValueToBooleanConverter();
+        private static readonly SameEnumValueToBooleanConverter s_visibilityConverter = new SameEnumValueToBooleanConverter();
 
         public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var result = s_visilibilibityConverter.Convert(value, targetType, parameter, culture);
+            var result = s_visibilityConverter.Convert(value, targetType, parameter, culture);
 
             if ((bool) result)
             {
