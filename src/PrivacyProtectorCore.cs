@@ -55,9 +55,9 @@ namespace Lantedor.Media.Processor.PrivacyProtector
                 throw new ArgumentException($"Invalid frame format: {videoFrame.FrameFormat}", nameof(frame));
             }
             Guard.ArgumentNotNull(videoFrame.Buffer, nameof(videoFrame.Buffer));
-            if (videoFrame.Buffer.Length < videoFrame.Width * videoFrame.Height * 3)
+            if (videoFrame.Buffer.Length < videoFrame.Width * videoFrame.Height * InputVideoFrameBytesPerPixel)
             {
-                throw new ArgumentException($"Invalid buffer size: {videoFrame.Buffer.Length} < {videoFrame.Width * videoFrame.Height * 3}");
+                throw new ArgumentException($"Invalid buffer size: {videoFrame.Buffer.Length} < {videoFrame.Width * videoFrame.Height * InputVideoFrameBytesPerPixel}");
             }
 
             if (m_lastFrameResolution.Width != videoFrame.Width || m_lastFrameResolution.Height != videoFrame.Height)

@@ -14,7 +14,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
         public Version MinimumConfigurationVersion { get; } = new Version(1, 0);
         public Guid InputMediaType { get; } = StreamingType.Video;
         public Guid OutputMediaType { get; } = StreamingType.Video;
-        public System.Globalization.CultureInfo CurrentCulture { get; } = new System.Globalization.CultureInfo("en-US");
+        public CultureInfo CurrentCulture { get; } = new CultureInfo("en-US");
         public IReadOnlyList<VideoFrameFormat> SupportedInputFrameFormats { get; } = new List<VideoFrameFormat>() { VideoFrameFormat.Rgb24};
 
         public IReadOnlyDictionary<int, string> EventTypes { get; }

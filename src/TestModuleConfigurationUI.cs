@@ -68,8 +68,7 @@ namespace Lantedor.Media.Processor.PrivacyProtector
         {
             m_userControl.Reset();
             var configuration = new MediaProcessorConfiguration(new Version(1, 0), new EdgeDetectionConfig { R = m_userControl.R, G = m_userControl.G, B = m_userControl.B, Reverse = m_userControl.Reverse }.Serialize());
-            var confUpdate = new ConfigurationUpdate(configuration);
-            return confUpdate;
+            return new ConfigurationUpdate(configuration);
         }
     }
 }
