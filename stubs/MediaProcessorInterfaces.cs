@@ -244,8 +244,6 @@ namespace Lantedor.VideoSurveillance.Interfaces.MediaProcessor
     {
         /// <summary>3 bytes a pixel: blue, green, red.</summary>
         BGR,
-        /// <summary>The same as <see cref="BGR"/>.</summary>
-        BGR24 = BGR,
         /// <summary>4 bytes a pixel: blue, green, red, alpha.</summary>
         BGR32,
         /// <summary>3 bytes a pixel: red, green, blue.</summary>
